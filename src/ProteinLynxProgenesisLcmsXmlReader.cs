@@ -47,7 +47,7 @@ namespace ProteinLynxMsmsImporter {
             var sampleName = experiment.RequiredElement("description").RequiredElement("sampleName");
             // The run name is the sample name with any directory and extension removed, so
             // "C:\data\run1.raw" becomes "run1".
-            var runName = System.IO.Path.GetFileNameWithoutExtension(sampleName.Value);
+            var runName = System.IO.Path.GetFileNameWithoutExtension(sampleName.Value.Replace('\\', '/'));
             foreach (var proteinElement in experiment.Elements("GelFreeIdentification")) {
                 foreach (var hit in ReadProtein(runName, proteinElement))
                     yield return hit;
