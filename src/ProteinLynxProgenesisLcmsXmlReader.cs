@@ -30,8 +30,8 @@ namespace ProteinLynxMsmsImporter {
         }
 
         public IEnumerable<MsmsImportExport.UntitledPeptideSearchHitWithExactRunName> ReadHits() {
-            foreach (var experimentColltion in document.Elements("ExperimentCollection")) {
-                foreach (var hit in ReadExperimentCollection(experimentColltion))
+            foreach (var experimentCollection in document.Elements("ExperimentCollection")) {
+                foreach (var hit in ReadExperimentCollection(experimentCollection))
                     yield return hit;
             }
         }
