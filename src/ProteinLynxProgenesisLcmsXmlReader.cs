@@ -91,7 +91,7 @@ namespace ProteinLynxMsmsImporter {
         }
 
         static IEnumerable<MsmsImportExport.PeptideModification> Modifications(XContainer additionalPeptide, MsmsImportExport.PeptideInformation peptide) {
-            bool hasModifications = false;
+            bool hasCTerminalModification = false;
             foreach (var match in additionalPeptide.Elements("Match")) {
                 foreach (var modification in match.Elements("Modification")) {
                     if (modification.RequiredAttribute("type").Value != "variable")
@@ -102,11 +102,11 @@ namespace ProteinLynxMsmsImporter {
                     // Records whether a variable modification already sits on the C-terminal
                     // residue. When one does, the neutral-loss marker below is not added as well.
                     // The flag is never reset, so it carries across later Match elements.
-                    hasModifications |= position == peptide.CTerminal;
+                    hasCTerminalModification |= position == peptide.CTerminal;
                     yield return new MsmsImportExport.PeptideModification(deltaMass, position);
                 }
                 var type = match.Attribute("Type");
-                if (type != null && type.Value == "match with neutral loss" && !hasModifications)
+                if (type != null && type.Value == "match with neutral loss" && !hasCTerminalModification)
                     yield return new MsmsImportExport.PeptideModification("neutral loss", peptide.CTerminal);
             }
         }
