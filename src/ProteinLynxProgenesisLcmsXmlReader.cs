@@ -60,12 +60,12 @@ namespace ProteinLynxMsmsImporter {
             var mw = proteinElement.OptionalElementNumber("Calculated_molecular_weight", -1);
             var protein = new MsmsImportExport.ProteinInformation(accession, description, mw);
             foreach (var peptideElement in proteinElement.Elements("PeptideItem")) {
-                foreach (var hit in ReadPeptides(runName, protein, peptideElement))
+                foreach (var hit in ReadPeptide(runName, protein, peptideElement))
                     yield return hit;
             }
         }
 
-        static IEnumerable<MsmsImportExport.UntitledPeptideSearchHitWithExactRunName> ReadPeptides(string runName, MsmsImportExport.ProteinInformation protein, XContainer peptideElement) {
+        static IEnumerable<MsmsImportExport.UntitledPeptideSearchHitWithExactRunName> ReadPeptide(string runName, MsmsImportExport.ProteinInformation protein, XContainer peptideElement) {
             var sequence = peptideElement.RequiredElement("Sequence").Value;
             var score = peptideElement.RequiredElementAsNumber("Score");
             var additionalPeptide = peptideElement.RequiredElement("additional");
